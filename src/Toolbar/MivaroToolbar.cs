@@ -382,6 +382,12 @@ namespace Toolbar
         #endregion
 
         #region Event handlers
+        // The browser has handed itself to the band: follow its page loads.
+        private void MyBandObjectToolbar_ExplorerAttached(object sender, EventArgs e)
+        {
+            Explorer.DocumentComplete += new DWebBrowserEvents2_DocumentCompleteEventHandler(Explorer_DocumentComplete);
+        }
+
         #region Explorer_DocumentComplete 
         private void Explorer_DocumentComplete(object pDisp, ref object URL)
         {

@@ -9,6 +9,8 @@ using System.Windows.Forms;
 
 namespace PRIVERIO.SD.Toolbar
 {
+    using Toolbar = global::Toolbar.MivaroToolbar;
+
     [RunInstaller(true)]
     public class ToolbarInstaller : Installer
     {
