@@ -20,11 +20,10 @@ namespace SHDocVw
     public class WebBrowserClass : WebBrowser
     {
         internal static readonly List<WebBrowserClass> Open = new List<WebBrowserClass>();
-        readonly SynchronizationContext ui;
+        readonly SynchronizationContext ui = new WindowsFormsSynchronizationContext();
 
         public WebBrowserClass()
         {
-            ui = SynchronizationContext.Current ?? new WindowsFormsSynchronizationContext();
             Open.Add(this);
         }
 

@@ -133,6 +133,8 @@ namespace Toolbar
             this.toolbarSearchBox.Margin = new Padding(5, 0, 1, 0);
             this.toolbarSearchBox.Name = "toolStripTextBox1";
             this.toolbarSearchBox.Size = new System.Drawing.Size(150, 26);
+            this.toolbarSearchBox.TextBox.MinimumSize = new System.Drawing.Size(150, 0);
+            this.toolbarSearchBox.TextBox.TabStop = true;
             this.toolbarSearchBox.ToolTipText = "enter query text";
             this.toolbarSearchBox.GotFocus += new System.EventHandler(this.toolStripTextBox1_GotFocus);
        
@@ -147,6 +149,7 @@ namespace Toolbar
             this.toolbarSearchTypeSelector.Size = new System.Drawing.Size(90, 22);
             this.toolbarSearchTypeSelector.Text = "Web";
             this.toolbarSearchTypeSelector.ToolTipText = "Select Search Type";
+            this.toolbarSearchTypeSelector.ComboBox.TabStop = true;
             
             this.searchGoButton = new System.Windows.Forms.ToolStripButton();
             this.searchGoButton.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
@@ -240,6 +243,7 @@ namespace Toolbar
             if (validPartnerXML)
             {
                 this.xmlPartnerButton.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
+                this.xmlPartnerButton.Image = getImage(partnerLogoImage);
                 this.xmlPartnerButton.Click += delegate
                 {
                     try
@@ -286,8 +290,6 @@ namespace Toolbar
             
             if (partnerXMLUrl != "" && validPartnerXML)
             {
-                xmlPartnerDropDownButton.DropDownItems.AddRange(GetPartnerXML());
-                xmlPartnerDropDownButton.DropDownItems.Add(xmlPartnerButton);
                 this.mivaroToolStrip.Items.AddRange(new ToolStripItem[] { this.toolbarSeparator2, xmlPartnerDropDownButton});
             }
 

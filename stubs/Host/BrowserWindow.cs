@@ -21,6 +21,7 @@ namespace Host
             Text = "Browser";
             Size = new System.Drawing.Size(1000, 160);
             address.Dock = DockStyle.Fill;
+            address.UseMnemonic = false;
             Band.Dock = DockStyle.Top;
             Controls.Add(address);
             Controls.Add(Band);

@@ -22,7 +22,7 @@ namespace Toolbar.Tests
         internal Site(string dataDir)
         {
             process = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(Root, "stubs", "site.py") + "\" 0 " + dataDir)
-            { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            { UseShellExecute = false, RedirectStandardOutput = true });
             Port = int.Parse(process.StandardOutput.ReadLine());
             Use();
         }
