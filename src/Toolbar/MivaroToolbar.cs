@@ -192,6 +192,7 @@ namespace Toolbar
             this.createStackTextBox.BorderStyle = BorderStyle.FixedSingle;
             this.createStackTextBox.Name = "createStackTextBox";
             this.createStackTextBox.Size = new System.Drawing.Size(100, 21);
+            this.createStackTextBox.TextBox.MinimumSize = new System.Drawing.Size(100, 0);
             //aads support for the "enter" key on the create stack box
             this.createStackTextBox.KeyPress += new KeyPressEventHandler(CreateStack_Enter);
             
@@ -853,6 +854,7 @@ namespace Toolbar
                 {
                     string appFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                     string settingsFilePath = appFolderPath + "\\MivaroToolbar\\Settings.txt";
+                    Directory.CreateDirectory(appFolderPath + "\\MivaroToolbar");
 
                     TextWriter tw = new StreamWriter(settingsFilePath);
                     tw.WriteLine(key);
@@ -935,7 +937,7 @@ namespace Toolbar
                 reader.Close();
                 wresp.Close();
 
-                MessageBox.Show(createStackTextBox + " stack created. To add items to this stack, click the \"Add to Stack\" button on the Mivaro toolbar.");
+                MessageBox.Show(createStackTextBox.Text + " stack created. To add items to this stack, click the \"Add to Stack\" button on the Mivaro toolbar.");
             }
             catch
             {
