@@ -12,7 +12,7 @@ namespace PRIVERIO.SD.Toolbar
         /// Must match the strong name of the built assembly; the installer writes it into the COM
         /// registration, and a mismatch stops the toolbar from loading.
         /// </summary>
-        public const string Assembly = "Toolbar, Version=1.0.0.0, Culture=neutral, PublicKeyToken=f2e11770db40f5b0";
+        public const string Assembly = "Toolbar, Version=1.0.0.0, Culture=neutral, PublicKeyToken=76c2722d1ae1de9a";
         public const string Version = "5.0";
         public const string FullVersion = "5.0.0.0";
     }
