@@ -138,6 +138,20 @@ namespace Toolbar.Tests
             }
         }
 
+        [Fact]
+        public void TabLookupsReadTheWindowShowingTheAddress()
+        {
+            SHDocVw.WebBrowserClass first = new SHDocVw.WebBrowserClass(), second = new SHDocVw.WebBrowserClass();
+            object none = null;
+            first.Navigate("http://example.org/tab-a", ref none, ref none, ref none, ref none);
+            second.Navigate("http://example.org/tab-b", ref none, ref none, ref none, ref none);
+            first.Navigate("http://example.org/tab-c", ref none, ref none, ref none, ref none);
+            Assert.Equal("http://example.org/tab-c", MivaroToolbar.GetTabHtml("http://example.org/tab-c"));
+            Assert.Equal("http://example.org/tab-a", MivaroToolbar.GetTabReferrer("http://example.org/tab-c"));
+            Assert.Equal("", MivaroToolbar.GetTabReferrer("http://example.org/tab-b"));
+            Assert.Equal("", MivaroToolbar.GetTabHtml("http://example.org/tab-a"));
+        }
+
         static ToolStripButton NewVersionButton(Host.BrowserWindow window)
         {
             return Browser.Strip(window).Items.OfType<ToolStripButton>().SingleOrDefault(button => string.IsNullOrEmpty(button.Name));
