@@ -38,8 +38,8 @@ class Site(BaseHTTPRequestHandler):
             stack = {"id": str(sum(len(v) for v in stacks.values()) + 1), "name": name, "pages": []}
             stacks.setdefault(key, []).append(stack)
             self.send_text("<stack><id>%s</id></stack>" % stack["id"], "text/xml")
-        elif path == "/svc/stacks/add/" and find_stack(key, query.get("id", [""])[0]):
-            find_stack(key, query["id"][0])["pages"].append(ET.fromstring(query["data"][0]).findtext("result/url"))
+        elif path == "/svc/stacks/add/" and (stack := find_stack(key, query.get("id", [""])[0])):
+            stack["pages"].append(ET.fromstring(query["data"][0]).findtext("result/url"))
             self.send_text("<stack><result>ok</result></stack>", "text/xml")
         elif path.startswith("/stack/"):
             stack = next((s for v in stacks.values() for s in v if s["id"] == path[7:]), None)
