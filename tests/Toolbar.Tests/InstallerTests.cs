@@ -56,6 +56,7 @@ namespace Toolbar.Tests
             Assert.Null(Registry.ClassesRoot.OpenSubKey(@"CLSID\" + Clsid));
             Assert.Null(Registry.LocalMachine.OpenSubKey(@"Software\Classes\CLSID\" + Clsid));
             Assert.Null(Registry.LocalMachine.OpenSubKey(IEToolbar).GetValue(Clsid));
+            Assert.Null(Registry.LocalMachine.OpenSubKey(Helper));
         }
 
         public void Dispose()

@@ -225,6 +225,9 @@ namespace PRIVERIO.SD.Toolbar
                 kh.DeleteValue(guid, false);
             }
 
+            // BROWSER HELPER OBJECTS
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\Browser Helper Objects\" + guid, false);
+
             // CLASSES ROOT
             RegistryKey kck = Registry.ClassesRoot.CreateSubKey(@"CLSID");
             // This throws when the key is absent. The caller's catch then ends the removal before
