@@ -94,7 +94,7 @@ namespace Toolbar
                         theNewUrl += "&q=" + HttpUtility.UrlEncode(toolbarSearchBox.Text);
                         for (int i = 0; i < searchOptions.Capacity; i++)
                         {
-                            if (((string)searchOptions[i]).ToLower() == ((string)toolbarSearchTypeSelector.SelectedItem).ToLower())
+                            if (((string)searchOptions[i]).ToLower() == toolbarSearchTypeSelector.Text.ToLower())
                             {
                                 theNewUrl += "&vs=" + searchParams[i];
                                 break;
@@ -697,7 +697,7 @@ namespace Toolbar
             }
             for (int i = 0; i < searchOptions.Capacity; i++)
             {
-                if (((string)searchOptions[i]).ToLower() == ((string)toolbarSearchTypeSelector.SelectedItem).ToLower())
+                if (((string)searchOptions[i]).ToLower() == toolbarSearchTypeSelector.Text.ToLower())
                 {
                     theUrl = "http://www.mivaro.example/?s=" + reportingSource + "&vs=" + searchParams[i] + "&q=" + HttpUtility.UrlEncode(toolbarSearchBox.Text);
                     break;

@@ -45,6 +45,10 @@ namespace Toolbar.Tests
                 Browser.Item<ToolStripComboBox>(items, "toolStripComboBox1").SelectedItem = "Images";
                 Assert.Empty(Browser.Messages(go.PerformClick));
                 Assert.Equal("http://www.mivaro.example/?s=ietbspdl&vs=flickrState&q=red+%26+blue", window.Browser.LocationURL);
+
+                Browser.Item<ToolStripComboBox>(items, "toolStripComboBox1").Text = "Maps";
+                go.PerformClick();
+                Assert.Equal("http://www.mivaro.example/?s=ietbspdl&q=red+%26+blue", window.Browser.LocationURL);
             }
         }
 
@@ -75,6 +79,9 @@ namespace Toolbar.Tests
                 Browser.Item<ToolStripComboBox>(items, "toolStripComboBox1").SelectedItem = "Video";
                 Browser.Item<ToolStripButton>(items, "toolStripLabel1").PerformClick();
                 Assert.Equal("http://www.mivaro.example?s=ietbspdl&q=cats&vs=youTubeState", window.Browser.LocationURL);
+                Browser.Item<ToolStripComboBox>(items, "toolStripComboBox1").Text = "Maps";
+                Browser.Item<ToolStripButton>(items, "toolStripLabel1").PerformClick();
+                Assert.Equal("http://www.mivaro.example?s=ietbspdl&q=cats", window.Browser.LocationURL);
             }
         }
 
