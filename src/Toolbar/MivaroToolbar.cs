@@ -356,13 +356,13 @@ namespace Toolbar
 
         private const int WM_KEYDOWN = 0x100;
 
-        // Routes keystrokes to the toolbar: Enter submits the search, Tab and F6 move the focus
+        // Routes keystrokes to the toolbar: Enter submits the search (outside the create-stack box), Tab and F6 move the focus
         public override int TranslateAcceleratorIO(ref MSG msg)
         {
             if (msg.message == WM_KEYDOWN)
             {
                 int key = (int)msg.wParam;
-                if (key == 13)
+                if (key == 13 && !createStackTextBox.Focused)
                 {
                     searchGoButton_Enter();
                 }

@@ -27,7 +27,11 @@ namespace Toolbar.Tests
             {
                 ToolStripDropDownButton add = Menu(window, "toolStripDropDownButton3");
                 add.ShowDropDown();
-                Browser.Item<ToolStripTextBox>(add.DropDownItems, "createStackTextBox").Text = "Travel";
+                ToolStripTextBox name = Browser.Item<ToolStripTextBox>(add.DropDownItems, "createStackTextBox");
+                name.Text = "Travel";
+                name.Focus();
+                BandObjectsLib.MSG enter = new BandObjectsLib.MSG { message = 0x100, wParam = (IntPtr)Keys.Enter };
+                Assert.Empty(Browser.Messages(() => window.Band.TranslateAcceleratorIO(ref enter)));
                 Assert.Equal(new[] { "Travel stack created. To add items to this stack, click the \"Add to Stack\" button on the Mivaro toolbar." },
                     Browser.Messages(Browser.Item<ToolStripButton>(add.DropDownItems, "createStackButton").PerformClick));
                 add.HideDropDown();
