@@ -737,13 +737,15 @@ namespace Toolbar
                     try
                     {
                         wreq.AllowWriteStreamBuffering = true;
-                        wresp = (HttpWebResponse)wreq.GetResponse();
+                        wresp = (HttpWebResponse)wreq.EndGetResponse(ar);
 
                         if ((mystream = wresp.GetResponseStream()) != null)
                         {
                             bmp = Image.FromStream(mystream);
                         }
 
+                        // The image is set on the toolbar's own thread.
+                        BeginInvoke(new MethodInvoker(delegate { partnerMenuItem.Image = bmp; }));
                     }
                     catch (WebException) { }
                     catch { }
@@ -752,8 +754,6 @@ namespace Toolbar
                         if (mystream != null) mystream.Close();
                         if (wresp != null) wresp.Close();
                     }
-
-                    partnerMenuItem.Image = bmp;
 
                 }), null);
             
