@@ -998,7 +998,9 @@ namespace Toolbar
             //get list of stacks
             HttpWebRequest wreq = (HttpWebRequest)WebRequest.Create("http://www.mivaro.example/svc/stacks/listmine/?nocookiecheck&key=" + key);
             wreq.Method = "GET";
-            HttpWebResponse wresp = (HttpWebResponse)wreq.GetResponse();
+            HttpWebResponse wresp;
+            try { wresp = (HttpWebResponse)wreq.GetResponse(); }
+            catch (WebException) { return new ToolStripItem[0]; }
             Stream mystream = wresp.GetResponseStream();
             StreamReader reader = new StreamReader(mystream);
             XmlTextReader xmlReader = new XmlTextReader(reader);

@@ -54,6 +54,10 @@ namespace Toolbar.Tests
                 Assert.NotNull(stack.Image);
                 stack.PerformClick();
                 Assert.Equal("http://www.mivaro.example/stack/" + id, window.Browser.LocationURL);
+
+                System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("127.0.0.1", 1);
+                view.ShowDropDown();
+                Assert.Empty(view.DropDownItems);
             }
         }
 
