@@ -941,6 +941,7 @@ namespace Toolbar
             }
             catch
             {
+                MessageBox.Show(createStackTextBox.Text + " stack could not be created. Please try again later.");
             }
 
 
@@ -1066,6 +1067,7 @@ namespace Toolbar
                         }
                         catch
                         {
+                            System.Windows.Forms.MessageBox.Show(theNewUrl + " could not be added to the stack. Please try again later.");
                         }
 
                     } //end if
