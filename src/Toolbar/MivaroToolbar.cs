@@ -510,8 +510,8 @@ namespace Toolbar
                 mystream.Close();
                 reader.Close();
                 wresp.Close();
-                decimal theRemoteVersion = Convert.ToDecimal(remoteToolbarVersion);
-                decimal thisToolbarVersion = Convert.ToDecimal(toolbarVersion);
+                decimal theRemoteVersion = Convert.ToDecimal(remoteToolbarVersion, System.Globalization.CultureInfo.InvariantCulture);
+                decimal thisToolbarVersion = Convert.ToDecimal(toolbarVersion, System.Globalization.CultureInfo.InvariantCulture);
 
                 if (theRemoteVersion > thisToolbarVersion) {
                     return true;

@@ -1,7 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -88,6 +90,8 @@ namespace Toolbar.Tests
         [Fact]
         public void SearchTypesAndNewVersionComeFromTheSite()
         {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-FR");
             using (Host.BrowserWindow window = Browser.Open())
             {
                 ToolStripItemCollection items = Browser.Strip(window).Items;
@@ -98,6 +102,7 @@ namespace Toolbar.Tests
                 NewVersionButton(window).PerformClick();
                 Assert.Equal("http://www.mivaro.example/tools/toolbar/spigot", window.Browser.LocationURL);
             }
+            Thread.CurrentThread.CurrentCulture = culture;
         }
 
         [Fact]
