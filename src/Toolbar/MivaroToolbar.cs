@@ -362,11 +362,11 @@ namespace Toolbar
             if (msg.message == WM_KEYDOWN)
             {
                 int key = (int)msg.wParam;
-                if (key == 13 && !createStackTextBox.Focused)
+                if (key == (int)Keys.Enter && !createStackTextBox.Focused)
                 {
                     searchGoButton_Enter();
                 }
-                if (key == 9 || key == 117)
+                if (key == (int)Keys.Tab || key == (int)Keys.F6)
                 {
                     if (this.SelectNextControl(this.ActiveControl, Control.ModifierKeys != Keys.Shift, true, true, false))
                     {
