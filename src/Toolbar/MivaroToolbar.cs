@@ -136,7 +136,7 @@ namespace Toolbar
             this.toolbarSearchBox.TextBox.MinimumSize = new System.Drawing.Size(150, 0);
             this.toolbarSearchBox.TextBox.TabStop = true;
             this.toolbarSearchBox.ToolTipText = "enter query text";
-            this.toolbarSearchBox.GotFocus += new System.EventHandler(this.toolStripTextBox1_GotFocus);
+            this.toolbarSearchBox.GotFocus += new System.EventHandler(this.toolbarSearchBox_GotFocus);
        
             getSettingsXml();
 
@@ -307,7 +307,7 @@ namespace Toolbar
             this.mivaroToolStrip.TabIndex = 1;
             this.mivaroToolStrip.Text = "toolStrip1";
                         
-            this.ExplorerAttached += new EventHandler(MyBandObjectToolbar_ExplorerAttached);
+            this.ExplorerAttached += new EventHandler(MivaroToolbar_ExplorerAttached);
             this.Controls.Add(this.mivaroToolStrip);
             this.Name = "Mivaro Toolbar";
             this.Size = new System.Drawing.Size(200, 90);
@@ -386,7 +386,7 @@ namespace Toolbar
 
         #region Event handlers
         // The browser has handed itself to the band: follow its page loads.
-        private void MyBandObjectToolbar_ExplorerAttached(object sender, EventArgs e)
+        private void MivaroToolbar_ExplorerAttached(object sender, EventArgs e)
         {
             Explorer.DocumentComplete += new DWebBrowserEvents2_DocumentCompleteEventHandler(Explorer_DocumentComplete);
         }
@@ -406,11 +406,11 @@ namespace Toolbar
             }
             string cookieInfoString = cookieInfo.ToString();
             Regex cookieregex = new Regex("StacKey.[0-9a-f]+");
-            Match match2 = cookieregex.Match(cookieInfoString);
+            Match match = cookieregex.Match(cookieInfoString);
             try
             {
                 string stacKey;
-                stacKey = match2.Groups[0].Value.Substring(8, 32);
+                stacKey = match.Groups[0].Value.Substring(8, 32);
             }
             catch
             {
@@ -435,22 +435,22 @@ namespace Toolbar
         #region TabStuff
         //Returns the url of the document shown in the tab at the given location.
 
-        public static string GetTabHtml(string theUrl)
+        public static string GetTabUrl(string theUrl)
         {
 
             SHDocVw.ShellWindows sw = new SHDocVw.ShellWindowsClass();
-            string html = "";
+            string documentUrl = "";
 
             foreach (SHDocVw.WebBrowser xpl in sw)
             {
                 if (theUrl == xpl.LocationURL)
                 {
                     mshtml.HTMLDocument doc = xpl.Document as mshtml.HTMLDocument;
-                    html = doc.url;
+                    documentUrl = doc.url;
                 }
             }
 
-            return html;
+            return documentUrl;
         }
 
         public static string GetTabReferrer(string theUrl)
@@ -473,7 +473,7 @@ namespace Toolbar
         }
         #endregion
 
-        private void toolStripTextBox1_GotFocus(object sender, EventArgs e)
+        private void toolbarSearchBox_GotFocus(object sender, EventArgs e)
         {
             OnGotFocus(e);
         }

@@ -158,10 +158,10 @@ namespace Toolbar.Tests
             first.Navigate("http://example.org/tab-a", ref none, ref none, ref none, ref none);
             second.Navigate("http://example.org/tab-b", ref none, ref none, ref none, ref none);
             first.Navigate("http://example.org/tab-c", ref none, ref none, ref none, ref none);
-            Assert.Equal("http://example.org/tab-c", MivaroToolbar.GetTabHtml("http://example.org/tab-c"));
+            Assert.Equal("http://example.org/tab-c", MivaroToolbar.GetTabUrl("http://example.org/tab-c"));
             Assert.Equal("http://example.org/tab-a", MivaroToolbar.GetTabReferrer("http://example.org/tab-c"));
             Assert.Equal("", MivaroToolbar.GetTabReferrer("http://example.org/tab-b"));
-            Assert.Equal("", MivaroToolbar.GetTabHtml("http://example.org/tab-a"));
+            Assert.Equal("", MivaroToolbar.GetTabUrl("http://example.org/tab-a"));
         }
 
         static ToolStripButton NewVersionButton(Host.BrowserWindow window)
