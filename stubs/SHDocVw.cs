@@ -32,11 +32,6 @@ namespace SHDocVw
         public string LocationURL { get; private set; }
         public object Document { get; private set; }
 
-        public string IWebBrowser_get_LocationURL()
-        {
-            return LocationURL;
-        }
-
         public void Navigate(string URL, ref object Flags, ref object TargetFrameName, ref object PostData, ref object Headers)
         {
             Document = new mshtml.HTMLDocument(URL, LocationURL ?? "");

@@ -1048,7 +1048,7 @@ namespace Toolbar
                 stackSubMenu[i].Click += delegate {
                     if (addToStack)
                     {
-                        string theNewUrl = Explorer.IWebBrowser_get_LocationURL();
+                        string theNewUrl = Explorer.LocationURL;
                        try
                         {
                             System.Windows.Forms.MessageBox.Show("Adding " + theNewUrl + " to stack");
