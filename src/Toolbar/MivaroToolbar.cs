@@ -295,7 +295,7 @@ namespace Toolbar
             }
 
             this.newVersionAvail = CheckVersion();
-            if (this.newVersionAvail == true)
+            if (this.newVersionAvail)
             {
                 this.mivaroToolStrip.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
                     this.newVersionAvailButton});             
@@ -616,8 +616,7 @@ namespace Toolbar
             }
             catch
             {
-                ToolStripItem[] stackNames = new ToolStripItem[0];
-                return stackNames;
+                return new ToolStripItem[0];
             }
         }
         #endregion
@@ -931,7 +930,7 @@ namespace Toolbar
                 Stream mystream = wresp.GetResponseStream();
                 StreamReader reader = new StreamReader(mystream);
 
-                string str = reader.ReadToEnd();
+                reader.ReadToEnd();
                 
                 mystream.Close();
                 reader.Close();
@@ -1059,7 +1058,7 @@ namespace Toolbar
                             Stream mystream2 = wresp2.GetResponseStream();
                             StreamReader reader2 = new StreamReader(mystream2);
 
-                            string str = reader2.ReadToEnd();
+                            reader2.ReadToEnd();
 
                             mystream2.Close();
                             reader2.Close();
@@ -1103,10 +1102,8 @@ namespace Toolbar
         // Returns a base64-encoded string
         string Base64Encode(string data)
         {
-            byte[] encData_byte = new byte[data.Length];
-            encData_byte = System.Text.Encoding.UTF8.GetBytes(data);
-            string encodedData = Convert.ToBase64String(encData_byte);
-            return encodedData;
+            byte[] encData_byte = System.Text.Encoding.UTF8.GetBytes(data);
+            return Convert.ToBase64String(encData_byte);
         }
         #endregion  
         #endregion
