@@ -72,7 +72,7 @@ namespace Toolbar
         #endregion
         #endregion
 
-        #region Intialization
+        #region Initialization
 
         #region InitializeComponent
         private void InitializeComponent()
@@ -193,7 +193,7 @@ namespace Toolbar
             this.createStackTextBox.Name = "createStackTextBox";
             this.createStackTextBox.Size = new System.Drawing.Size(100, 21);
             this.createStackTextBox.TextBox.MinimumSize = new System.Drawing.Size(100, 0);
-            //aads support for the "enter" key on the create stack box
+            //adds support for the "enter" key on the create stack box
             this.createStackTextBox.KeyPress += new KeyPressEventHandler(CreateStack_Enter);
             
             this.createStackButton = new System.Windows.Forms.ToolStripButton();
@@ -651,7 +651,7 @@ namespace Toolbar
             }
             catch
             {
-                //add some default image stuff in case the toolbar remote XML settings are not found
+                //add default search types in case the toolbar remote XML settings are not found
                 searchOptions.Add("Images");
                 searchOptions.Add("Video");
                 searchOptions.Add("Web");
@@ -665,9 +665,9 @@ namespace Toolbar
         }
         #endregion
 
-        #region seachGo
+        #region searchGo
         /// <summary>
-        /// submit search on submin box click
+        /// submit search on submit button click
         /// </summary>
         public void searchGoButton_Click(object sender, EventArgs e)
         {

@@ -102,7 +102,7 @@ namespace PRIVERIO.SD.Toolbar
                 BackgroundImage = PRIVERIO.SD.Toolbar.Properties.Resources.popup2;
         }
 
-        #region Metheds
+        #region Methods
 
         private void btnExit_Click(object sender, EventArgs e)
         {
