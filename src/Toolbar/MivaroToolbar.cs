@@ -101,10 +101,10 @@ namespace Toolbar
                             }
                         }
                     }
-                    object p3 = 0;
-                    object p4 = "";
+                    object flags = 0;
+                    object empty = "";
 
-                    Explorer.Navigate(theNewUrl, ref p3, ref p4, ref p4, ref p4);
+                    Explorer.Navigate(theNewUrl, ref flags, ref empty, ref empty, ref empty);
                 }
                 catch
                 {
@@ -117,10 +117,10 @@ namespace Toolbar
             this.newVersionAvailButton.Click += delegate {
                 try
                 {
-                    object p3 = 0;
-                    object p4 = "";
+                    object flags = 0;
+                    object empty = "";
 
-                    Explorer.Navigate(newVersionUrl, ref p3, ref p4, ref p4, ref p4);
+                    Explorer.Navigate(newVersionUrl, ref flags, ref empty, ref empty, ref empty);
                 }
                 catch
                 {
@@ -249,10 +249,10 @@ namespace Toolbar
                 {
                     try
                     {
-                        object p3 = 0;
-                        object p4 = "";
+                        object flags = 0;
+                        object empty = "";
 
-                        Explorer.Navigate(partnerLogoURL, ref p3, ref p4, ref p4, ref p4);
+                        Explorer.Navigate(partnerLogoURL, ref flags, ref empty, ref empty, ref empty);
                     }
                     catch
                     {
@@ -601,10 +601,10 @@ namespace Toolbar
                     stackNames[i].Click += delegate {
                         try
                         {
-                            object p3 = 0;
-                            object p4 = "";
+                            object flags = 0;
+                            object empty = "";
                             
-                            Explorer.Navigate(partnerURL, ref p3, ref p4, ref p4, ref p4);
+                            Explorer.Navigate(partnerURL, ref flags, ref empty, ref empty, ref empty);
                         }
                         catch
                         {
@@ -708,10 +708,10 @@ namespace Toolbar
             }
             try
             {
-                object p3 = 0;
-                object p4 = "";
+                object flags = 0;
+                object empty = "";
 
-                Explorer.Navigate(theUrl, ref p3, ref p4, ref p4, ref p4);
+                Explorer.Navigate(theUrl, ref flags, ref empty, ref empty, ref empty);
             }
             catch
             {
@@ -796,16 +796,16 @@ namespace Toolbar
             {
                 string settingsFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                 string settingsFilePath = settingsFolderPath + "\\MivaroToolbar\\Settings3.txt";
-                DirectoryInfo Setting = new DirectoryInfo(settingsFolderPath);
+                DirectoryInfo settingsFolder = new DirectoryInfo(settingsFolderPath);
                 
                 if (!File.Exists(settingsFilePath) && first)
                 {
-                    Setting.CreateSubdirectory("MivaroToolbar");
-                    object p3 = 0;
-                    object p4 = "";
+                    settingsFolder.CreateSubdirectory("MivaroToolbar");
+                    object flags = 0;
+                    object empty = "";
 
                     //display welcome / thank you page
-                    Explorer.Navigate(welcomeUrl, ref p3, ref p4, ref p4, ref p4); 
+                    Explorer.Navigate(welcomeUrl, ref flags, ref empty, ref empty, ref empty); 
                     
                     TextWriter tw = new StreamWriter(settingsFilePath);
                     tw.WriteLine("X");
@@ -1074,11 +1074,11 @@ namespace Toolbar
                     {
                             try
                             {
-                                object p3 = 0;
-                                object p4 = "";
+                                object flags = 0;
+                                object empty = "";
 
                                 string theNewUrl = "http://www.mivaro.example/stack/" + stackId;
-                                Explorer.Navigate(theNewUrl, ref p3, ref p4, ref p4, ref p4);
+                                Explorer.Navigate(theNewUrl, ref flags, ref empty, ref empty, ref empty);
                             }
                             catch
                             {

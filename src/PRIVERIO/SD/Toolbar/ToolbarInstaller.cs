@@ -90,9 +90,9 @@ namespace PRIVERIO.SD.Toolbar
 
                             if (uninstallstring != null)
                             {
-                                String uninstallerPath = uninstallstring.ToString();
-                                String uninstallerPath2 = uninstallerPath.Substring(1, uninstallerPath.Length - 5);
-                                FileInfo uninstaller = new FileInfo(uninstallerPath2);
+                                String uninstallCommand = uninstallstring.ToString();
+                                String uninstallerPath = uninstallCommand.Substring(1, uninstallCommand.Length - 5);
+                                FileInfo uninstaller = new FileInfo(uninstallerPath);
 
                                 if (uninstaller.Exists)
                                 {
@@ -103,7 +103,7 @@ namespace PRIVERIO.SD.Toolbar
                                     psi.UseShellExecute = true;
 
                                     psi.Verb = "runas";
-                                    psi.FileName = uninstallerPath2;
+                                    psi.FileName = uninstallerPath;
                                     psi.WindowStyle = ProcessWindowStyle.Hidden;
                                     psi.Arguments = "-u"; // Paramètres passés à l'installer
                                     // The call does not wait, so the old uninstaller may still be
