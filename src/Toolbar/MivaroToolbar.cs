@@ -92,7 +92,7 @@ namespace Toolbar
                     if (toolbarSearchBox.Text != "")
                     {
                         theNewUrl += "&q=" + HttpUtility.UrlEncode(toolbarSearchBox.Text);
-                        for (int i = 0; i < searchOptions.Capacity; i++)
+                        for (int i = 0; i < searchOptions.Count; i++)
                         {
                             if (((string)searchOptions[i]).ToLower() == toolbarSearchTypeSelector.Text.ToLower())
                             {
@@ -584,14 +584,14 @@ namespace Toolbar
                 wresp.Close();
                 content.TrimToSize();
 
-                if (content.Capacity > 0)
+                if (content.Count > 0)
                 {
                     validPartnerXML = true;
                 }
 
                 //handling STACKs created from other sites
-                ToolStripItem[] stackNames = new ToolStripItem[content.Capacity];
-                for (int i = 0; i < content.Capacity; i++)
+                ToolStripItem[] stackNames = new ToolStripItem[content.Count];
+                for (int i = 0; i < content.Count; i++)
                 {
                     stackNames[i] = new ToolStripMenuItem();
                     stackNames[i].Text = (string)content[i];
@@ -694,7 +694,7 @@ namespace Toolbar
                 System.Windows.Forms.MessageBox.Show("Please enter a search query.");
                 return;
             }
-            for (int i = 0; i < searchOptions.Capacity; i++)
+            for (int i = 0; i < searchOptions.Count; i++)
             {
                 if (((string)searchOptions[i]).ToLower() == toolbarSearchTypeSelector.Text.ToLower())
                 {
